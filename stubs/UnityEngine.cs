@@ -11,7 +11,7 @@ namespace UnityEngine
 {
     public class Object
     {
-        public string name;
+        public virtual string name { get; set; }
 
         /// <summary>Clones the prefab's objects and points their references inside the prefab at the clones.</summary>
         public static T Instantiate<T>(T original, Transform parent) where T : Object
@@ -39,6 +39,7 @@ namespace UnityEngine
     public class Component : Object
     {
         public GameObject gameObject { get; internal set; }
+        public override string name { get => gameObject.name; set => gameObject.name = value; }
         public Transform transform => gameObject.transform;
         public bool CompareTag(string tag) => gameObject.CompareTag(tag);
         public T GetComponent<T>() => gameObject.GetComponent<T>();
