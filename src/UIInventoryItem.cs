@@ -87,9 +87,6 @@ namespace PELTAVAN
                 {
                     GameManager.Instance.CurrentPlayer.RemoveFromInventory(CurrentItemID);
                     GameManager.Instance.CurrentPlayer.AddToInventory(InkTags.SoiledShirt);
-                    // The row is retagged in place without InitializeItem, so its sprite and texts
-                    // still show the old item until the list is rebuilt.
-                    CurrentItemID = InkTags.SoiledShirt;
                 }
 
                 _RunningSequence = false;
