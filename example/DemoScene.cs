@@ -201,7 +201,7 @@ namespace PELTAVAN.Example
             new TextAsset(File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "Stories", name + ".json")));
 
         /// <summary>Sets a serialized field, as the scene file would.</summary>
-        public static void Set(object target, string field, object value)
+        static void Set(object target, string field, object value)
         {
             for (var type = target.GetType(); type != null; type = type.BaseType)
             {

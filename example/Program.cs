@@ -41,7 +41,8 @@ namespace PELTAVAN.Example
         {
             var player = MyInputManager.Instance.Player;
             int Number(int index, int fallback) => words.Length > index && int.TryParse(words[index], out var n) ? n : fallback;
-            switch (words[0].ToLowerInvariant())
+            var verb = words[0].ToLowerInvariant();
+            switch (verb)
             {
                 case "move" when words.Length >= 3:
                     player.SetAxis((int)InputActions.MoveX, float.Parse(words[1]));
@@ -64,7 +65,7 @@ namespace PELTAVAN.Example
                     var row = Shown("ItemRow").ElementAtOrDefault(Number(1, 1) - 1)?.GetComponent<UIInventoryItem>();
                     if (row == null)
                         return "No shown inventory row " + Number(1, 1);
-                    if (words[0] == "point")
+                    if (verb == "point")
                         row.OnPointerEnter(null);
                     else
                         row.OnPointerExit(null);

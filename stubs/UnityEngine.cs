@@ -144,15 +144,13 @@ namespace UnityEngine
     /// <summary>Stand-in only: runs the frames that the engine would run.</summary>
     public static class EngineLoop
     {
-        public static float FrameSeconds = 1f / 30f;
+        const float FrameSeconds = 1f / 30f;
         internal static List<GameObject> Objects = new List<GameObject>();
         static List<Coroutine> _Coroutines = new List<Coroutine>();
         static HashSet<(Rigidbody2D, CircleCollider2D)> _Touching = new HashSet<(Rigidbody2D, CircleCollider2D)>();
         static readonly Dictionary<(Type, string), MethodInfo> _Messages = new Dictionary<(Type, string), MethodInfo>();
 
-        public static IEnumerable<GameObject> ActiveObjects => Objects.Where(o => o.activeInHierarchy).ToList();
-
-        static IEnumerable<T> Active<T>() => ActiveObjects.SelectMany(o => o.components.OfType<T>()).ToList();
+        static IEnumerable<T> Active<T>() => Objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components.OfType<T>()).ToList();
 
         public static void Run(int frames)
         {
@@ -264,6 +262,7 @@ namespace UnityEngine
 
     public static class Application
     {
+        /// <summary>Stand-in only: whether the game has quit.</summary>
         public static bool HasQuit { get; private set; }
         public static void Quit() => HasQuit = true;
     }
