@@ -243,9 +243,10 @@ namespace UnityEngine
             {
                 Vector2 toCenter = (Vector2)circle.transform.position - origin;
                 float along = toCenter.x * direction.x + toCenter.y * direction.y;
-                float apartSquared = toCenter.x * toCenter.x + toCenter.y * toCenter.y - along * along;
+                float centerSquared = toCenter.x * toCenter.x + toCenter.y * toCenter.y;
+                float apartSquared = centerSquared - along * along;
                 float radiusSquared = circle.radius * circle.radius;
-                bool inside = toCenter.x * toCenter.x + toCenter.y * toCenter.y <= radiusSquared;
+                bool inside = centerSquared <= radiusSquared;
                 if (inside || (along > 0 && apartSquared <= radiusSquared && along - (float)Math.Sqrt(radiusSquared - apartSquared) <= distance))
                     return new RaycastHit2D { collider = circle };
             }

@@ -231,10 +231,11 @@ namespace PELTAVAN.Tests
             Scene.Prisoner.CloseChatBox();
             Assert.Equal("Close", bubble.GetComponent<Animator>().LastTrigger);
 
+            var camera = Scene.Prisoner.transform.GetChild(2).GetComponent<Cinemachine.CinemachineVirtualCamera>();
             Scene.Prisoner.SetFocus(true);
-            Assert.Equal(10, bubble.parent.GetChild(2).GetComponent<Cinemachine.CinemachineVirtualCamera>().Priority);
+            Assert.Equal(10, camera.Priority);
             Scene.Prisoner.SetFocus(false);
-            Assert.Equal(0, bubble.parent.GetChild(2).GetComponent<Cinemachine.CinemachineVirtualCamera>().Priority);
+            Assert.Equal(0, camera.Priority);
 
             Scene.Prisoner.LoadNewStory(DemoScene.Story("Villain"));
             Do("click Start", "move -1 0", "press Interact");
