@@ -26,7 +26,7 @@ namespace PELTAVAN
         /// story, then observes the same variables so ink writes flow back. Must run before the
         /// story first continues, or the script reads its own defaults.
         /// </summary>
-        public static void SetGlobalNPCVaraibles(this Ink.Runtime.Story story)
+        public static void SetGlobalNPCVariables(this Ink.Runtime.Story story)
         {
             var manager = GameManager.Instance;
 

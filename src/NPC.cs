@@ -91,7 +91,7 @@ namespace PELTAVAN
             // resets each time. Only the variables synced through the GameManager carry over.
             _Story = new Story(asset.text);
 
-            _Story.SetGlobalNPCVaraibles();
+            _Story.SetGlobalNPCVariables();
             SetInventory();
 
             
