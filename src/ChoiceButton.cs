@@ -15,7 +15,7 @@ namespace PELTAVAN
         Choice _Choice;
         public Action<Choice> ChoiceSelectedCallback;
 
-        public void InititalizeChoice(Choice choice)
+        public void InitializeChoice(Choice choice)
         {
             _Choice = choice;
             _ChoiceText.SetText(choice.text);

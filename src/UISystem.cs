@@ -193,7 +193,7 @@ namespace PELTAVAN
                 // previous set.
                 var choice = GetChoice();
                 choice.gameObject.SetActive(true);
-                choice.InititalizeChoice(item);
+                choice.InitializeChoice(item);
                 choice.ChoiceSelectedCallback = choiceSelectedCallback;
             }
         }
