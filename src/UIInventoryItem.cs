@@ -114,7 +114,7 @@ namespace PELTAVAN
                     waitingForTyping = false;
                 });
 
-                // Waits for the typing callback first, so button 4 cannot dismiss a line that is
+                // Waits for the typing callback first, so DialogContinue cannot dismiss a line that is
                 // still being typed.
                 while (waitingForTyping)
                 {
@@ -128,7 +128,7 @@ namespace PELTAVAN
                 bool inputDown = false;
                 while(inputDown == false)
                 {
-                    if (MyInputManager.Instance.Player.GetButtonDown(4))
+                    if (MyInputManager.Instance.Player.GetButtonDown((int)InputActions.DialogContinue))
                         inputDown = true;
 
                     yield return null;
