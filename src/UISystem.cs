@@ -116,10 +116,10 @@ namespace PELTAVAN
                 }
             }
 
-            var choice = Instantiate(_ItemPrefab, _ItemParent);
-            _ItemPool.Add(choice);
+            var inventoryItem = Instantiate(_ItemPrefab, _ItemParent);
+            _ItemPool.Add(inventoryItem);
 
-            return choice;
+            return inventoryItem;
         }
 
 
