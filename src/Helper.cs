@@ -12,8 +12,7 @@ namespace PELTAVAN
         /// </summary>
         public static InkTags GetTag(string tagString)
         {
-            InkTags value;
-            if (System.Enum.TryParse<InkTags>(tagString, out value))
+            if (System.Enum.TryParse(tagString, out InkTags value))
             {
                 return value;
             }
@@ -454,11 +453,8 @@ namespace PELTAVAN
             story.variablesState["HeroInv2"] = GameManager.Instance.CurrentPlayer.PlayerInventory[1].ToString();
             story.variablesState["HeroInv3"] = GameManager.Instance.CurrentPlayer.PlayerInventory[2].ToString();
 
-            NPC npc;
-            foreach (var key in GameManager.Instance.NPCList.Keys)
+            foreach (var npc in GameManager.Instance.NPCList.Values)
             {
-                npc = GameManager.Instance.NPCList[key];
-
                 // The ink variable name is the NPC's ID plus "Inv", for example ID Villain gives
                 // "VillainInv".
                 string npcName = npc.ID.ToString() + "Inv";
