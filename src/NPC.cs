@@ -187,10 +187,10 @@ namespace PELTAVAN
             }
             else
             {
-                UnityEngine.Debug.Log("Exit");
+                Debug.Log("Exit");
                 UISystem.Instance.CloseBox();
                 _StoryComplete?.Invoke();
-                UnityEngine.Debug.Log("**************** Story Complete *****************");
+                Debug.Log("**************** Story Complete *****************");
             }
         }
 
@@ -201,7 +201,7 @@ namespace PELTAVAN
                 Debug.LogError("Null choice selected.");
                 return;
             }
-            UnityEngine.Debug.Log("Gam " + gameObject.name);
+            Debug.Log("Gam " + gameObject.name);
             if (_Story == null)
             {
                 Debug.LogError("null story");
